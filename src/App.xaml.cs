@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using ZipaTenant.Zipato;
 using System.Xml;
 using System.Xml.Linq;
-using PortableRest;
 using PCLStorage;
 using Acr.Settings;
 using System.Threading.Tasks;

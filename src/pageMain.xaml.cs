@@ -10,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Net.Http;
 using Newtonsoft.Json;
-using PortableRest;
 using ZipaTenant.Zipato.Models;
 using ZipaTenant.Zipato.Request;
 
@@ -273,7 +272,7 @@ namespace ZipaTenant
                 }
                 lstView.ItemsSource = _switchesList;
                 // The label must be set on the UI thread because this runs in a background task.
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lblUpdated.Text = "Refreshed " + strZipabox + " @ " + DateTime.Now;
                 });

@@ -1,0 +1,6 @@
+namespace ZipaTenant.Zipato.Models
+{
+    public class Endpoint
+    {
+    }
+}
