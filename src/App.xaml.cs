@@ -165,9 +165,8 @@ namespace ZipaTenant
                 catch (Exception err)
                 {
                     errorLoading = true;
-                    // If the name attribute itself is missing, this line throws again from inside
-                    // the catch and aborts the whole import.
-                    string strErrMessage = "Error processing switch " + XMLswitch.Attribute("name").Value.ToString();
+                    // An entry without a name is shown as its XML.
+                    string strErrMessage = "Error processing switch " + (XMLswitch.Attribute("name")?.Value ?? XMLswitch.ToString());
                     Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Alert", strErrMessage, "OK");
                     continue;
                 }
@@ -188,7 +187,7 @@ namespace ZipaTenant
                 catch (Exception err)
                 {
                     errorLoading = true;
-                    string strErrMessage = "Error processing scene " + XMLscene.Attribute("name").Value.ToString();
+                    string strErrMessage = "Error processing scene " + (XMLscene.Attribute("name")?.Value ?? XMLscene.ToString());
                     Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Alert", strErrMessage, "OK");
                     continue;
                 }

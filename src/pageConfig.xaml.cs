@@ -13,14 +13,17 @@ namespace ZipaTenant
         public pageConfig()
         {
             InitializeComponent();
-            // The saved password is read but never put back in the field, so saving without
-            // retyping it stores the empty field text.
+            // The saved login is put back in the fields, so saving without retyping keeps it.
             strZipaUser = CrossSettings.Current.Get<string>("zipaUser", null);
             strZipaPass = CrossSettings.Current.Get<string>("zipaPass", null);
 
             if (strZipaUser != null)
             {
                 zipaUser.Text = strZipaUser;
+            }
+            if (strZipaPass != null)
+            {
+                zipaPass.Text = strZipaPass;
             }
 
         }

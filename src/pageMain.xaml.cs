@@ -170,11 +170,12 @@ namespace ZipaTenant
             Zipabox oZipaInfo = await GlobalVar.globalZipatoClient.GetZipaboxInfo();
 
             try {
-                // The global client is replaced before the local login, so if that login fails the
-                // later calls still use this local client, not the cloud one.
-                GlobalVar.globalZipatoClient = new ZipatoClient(disposeClient: true, forceV2: true, forceLocal: true);
-                GlobalVar.globalZipatoClient.strIPAddress = oZipaInfo.LocalIp;
-                await GlobalVar.globalZipatoClient.LoginAsync(username, password);
+                // The global client is replaced only after the local login, so if that login fails
+                // the later calls still use the cloud client.
+                ZipatoClient localClient = new ZipatoClient(disposeClient: true, forceV2: true, forceLocal: true);
+                localClient.strIPAddress = oZipaInfo.LocalIp;
+                await localClient.LoginAsync(username, password);
+                GlobalVar.globalZipatoClient = localClient;
                 strZipabox = "LOCAL";
             }
             catch(Exception err)

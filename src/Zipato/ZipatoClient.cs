@@ -20,6 +20,7 @@ namespace ZipaTenant.Zipato
     {
         private readonly HttpClient _httpClient;
         private readonly bool _forceLocal;
+        private readonly string _cloudUrl = Environment.GetEnvironmentVariable("ZIPATO_CLOUD_URL") ?? "https://my.zipato.com:443/zipato-web/v2/";
         private string _jsessionId;
 
         public string strIPAddress { get; set; }
@@ -32,7 +33,7 @@ namespace ZipaTenant.Zipato
 
         private string BaseUrl => _forceLocal
             ? "http://" + strIPAddress + ":8080/zipato-web/v2/"
-            : Environment.GetEnvironmentVariable("ZIPATO_CLOUD_URL") ?? "https://my.zipato.com:443/zipato-web/v2/";
+            : _cloudUrl;
 
         /// <summary>
         /// Returns the answer's text, or null when the API has nothing under that path (404).
