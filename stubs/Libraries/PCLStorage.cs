@@ -14,7 +14,6 @@ namespace PCLStorage
 
     public interface IFile
     {
-        string Path { get; }
         Task<Stream> OpenAsync(FileAccess fileAccess);
         Task WriteAllTextAsync(string contents);
     }
