@@ -202,7 +202,7 @@ namespace ZipaTenant
                     // contents.
                     IFile file1 = await FileSystem.Current.LocalStorage.CreateFileAsync("ZipaTenant.zcfg", CreationCollisionOption.OpenIfExists);
                     await file1.WriteAllTextAsync(filecontent);
-                });
+                }).Wait();
 
                 // Closing is platform specific; where no implementation is registered the app
                 // stays open with the new lists in memory.
@@ -231,10 +231,10 @@ namespace ZipaTenant
             if (!iExistResult.ToString().Equals("NotFound"))
             {
                 IFile file = await rootFolder.GetFileAsync("ZipaTenant.zcfg");
-                // The stream is not disposed here.
                 System.IO.Stream fileStrm = await file.OpenAsync(PCLStorage.FileAccess.Read);
 
                 cfgXML = XDocument.Load(fileStrm);
+                fileStrm.Dispose();
 
                 IEnumerable<XElement> temp;
 

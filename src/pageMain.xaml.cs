@@ -36,9 +36,9 @@ namespace ZipaTenant
 
             _switchesList = new ObservableCollection<SwitchViewModel>();
             Title = "ZipaBox Switches";
-            // Loading runs in the background, so the list starts empty and fills as the hub
-            // answers.
-            Task.Run(async () => {
+            // Loading runs on the main thread without blocking it, so the list starts empty and
+            // fills as the hub answers.
+            Xamarin.Forms.Device.InvokeOnMainThreadAsync(async () => {
                 await Connect();
             });
             lstView.ItemsSource = _switchesList;
@@ -48,7 +48,7 @@ namespace ZipaTenant
             {
                 try
                 {
-                    Task.Run(async () => {
+                    Xamarin.Forms.Device.InvokeOnMainThreadAsync(async () => {
                         await Connect();
                     });
                 }
@@ -72,10 +72,10 @@ namespace ZipaTenant
 
         void OnRefresh(object sender, EventArgs e)
         {
-            Task.Run(async () => {
+            Xamarin.Forms.Device.InvokeOnMainThreadAsync(async () => {
                 await RefreshList();
             });
-            // The spinner is cleared at once, before the background refresh finishes.
+            // The spinner is cleared at once, before the refresh finishes.
             lstView.IsRefreshing = false;
         }
 
@@ -85,29 +85,36 @@ namespace ZipaTenant
             // not send them back to the hub.
             if (FinishedLoading == true)
             {
-                ZipaTenant.CustomControls.ExtendedSwitch toggledSwitch = (ZipaTenant.CustomControls.ExtendedSwitch)sender;
-                var gEndpoint = new Guid(toggledSwitch.DeviceID);
-                
-                // Single throws if the device is missing or listed twice, so every guid in the
-                // list must be unique.
-                SwitchViewModel selSwitch = _switchesList.Single(i => i.uuid == gEndpoint);
-                if (selSwitch != null)
+                try
                 {
-                    if (selSwitch.Type == "onoff")
+                    ZipaTenant.CustomControls.ExtendedSwitch toggledSwitch = (ZipaTenant.CustomControls.ExtendedSwitch)sender;
+                    var gEndpoint = new Guid(toggledSwitch.DeviceID);
+
+                    // Single throws if the device is missing or listed twice, and the catch below
+                    // reports it, so every guid in the list must be unique.
+                    SwitchViewModel selSwitch = _switchesList.Single(i => i.uuid == gEndpoint);
+                    if (selSwitch != null)
                     {
-                        AttributeValue oValue = await GlobalVar.globalZipatoClient.GetAttributeValueAsync(gEndpoint);
-                        if (oValue != null)
+                        if (selSwitch.Type == "onoff")
                         {
-                            // The hub is asked first and a command is sent only when its state
-                            // differs, which stops a refresh-driven toggle from echoing a write.
-                            if (selSwitch.Type == "onoff" && Convert.ToBoolean(oValue.Value) != toggledSwitch.IsToggled)
+                            AttributeValue oValue = await GlobalVar.globalZipatoClient.GetAttributeValueAsync(gEndpoint);
+                            if (oValue != null)
                             {
-                                selSwitch.Status = toggledSwitch.IsToggled;
-                                Boolean isToggled = toggledSwitch.IsToggled;
-                                await GlobalVar.globalZipatoClient.SetOnOffStateAsync(gEndpoint, isToggled);
+                                // The hub is asked first and a command is sent only when its state
+                                // differs, which stops a refresh-driven toggle from echoing a write.
+                                if (selSwitch.Type == "onoff" && Convert.ToBoolean(oValue.Value) != toggledSwitch.IsToggled)
+                                {
+                                    selSwitch.Status = toggledSwitch.IsToggled;
+                                    Boolean isToggled = toggledSwitch.IsToggled;
+                                    await GlobalVar.globalZipatoClient.SetOnOffStateAsync(gEndpoint, isToggled);
+                                }
                             }
                         }
                     }
+                }
+                catch (Exception err)
+                {
+                    await DisplayAlert("Alert", err.Message, "OK");
                 }
 
             }
@@ -147,6 +154,7 @@ namespace ZipaTenant
                 }
                 catch (Exception err)
                 {
+                    await DisplayAlert("Alert", err.Message, "OK");
                 }
             }
 
@@ -191,7 +199,7 @@ namespace ZipaTenant
 
                 AttributeValue oValue = await GlobalVar.globalZipatoClient.GetAttributeValueAsync(gEndpoint);
                 // Devices for which the hub returns no value are left out of the list, and
-                // RefreshList's Single then throws for them.
+                // RefreshList then skips them.
                 if (oValue != null)
                 {
                     if (currSwitch.Type == "onoff")
@@ -252,10 +260,10 @@ namespace ZipaTenant
                     if (oValue != null && currSwitch.Type == "onoff")
                     {
                         Boolean bStatus = Convert.ToBoolean(oValue.Value);
-                        SwitchViewModel switchtoUpdate = _switchesList.Single(i => i.uuid == gEndpoint);
+                        SwitchViewModel switchtoUpdate = _switchesList.SingleOrDefault(i => i.uuid == gEndpoint);
                         // Only changed values are written, so unchanged rows raise no events and
                         // send nothing back.
-                        if (switchtoUpdate.Status != bStatus)
+                        if (switchtoUpdate != null && switchtoUpdate.Status != bStatus)
                         {
                             switchtoUpdate.Status = bStatus;
                         }
@@ -263,16 +271,16 @@ namespace ZipaTenant
                     else if (oValue != null && currSwitch.Type == "slider")
                     {
                         int iValue = Convert.ToInt32(oValue.Value);
-                        SwitchViewModel switchtoUpdate = _switchesList.Single(i => i.uuid == gEndpoint);
+                        SwitchViewModel switchtoUpdate = _switchesList.SingleOrDefault(i => i.uuid == gEndpoint);
 
-                        if (switchtoUpdate.Value != iValue)
+                        if (switchtoUpdate != null && switchtoUpdate.Value != iValue)
                         {
                             switchtoUpdate.Value = iValue;
                         }
                     }
                 }
                 lstView.ItemsSource = _switchesList;
-                // The label must be set on the UI thread because this runs in a background task.
+                // The label is set on the UI thread.
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lblUpdated.Text = "Refreshed " + strZipabox + " @ " + DateTime.Now;

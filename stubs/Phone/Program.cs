@@ -31,6 +31,4 @@ while (!PhonePlatform.Closed && (line = Console.ReadLine()) != null && line.Trim
 if (PhonePlatform.Closed)
 {
     Console.WriteLine("The app closed itself.");
-    // As on a phone, the process outlives the closed app for a moment, so its last background work ends.
-    System.Threading.Thread.Sleep(1000);
 }

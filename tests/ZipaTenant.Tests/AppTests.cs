@@ -19,7 +19,7 @@ namespace ZipaTenant.Tests
             Assert.Equal(new[] { "onoff", "onoff", "slider", "onoff" }, GlobalVar.ZipatoSwitches.Select(s => s.Type));
             Assert.Equal(new[] { "Evening", "All off" }, GlobalVar.ZipatoScenes.Select(s => s.Name));
             string saved = Path.Combine(run.Home, "ZipaTenant.zcfg");
-            AppRun.Until(() => File.Exists(saved) && File.ReadAllText(saved) == File.ReadAllText("example.zcfg"));
+            Assert.Equal(File.ReadAllText("example.zcfg"), File.ReadAllText(saved));
 
             run.Start();
             string bad = Path.Combine(run.Home, "bad.zcfg");

@@ -14,6 +14,7 @@ namespace ZipaTenant.Tests
         static readonly Guid Hallway = Guid.Parse(AppRun.Hallway);
         static readonly Guid Kitchen = Guid.Parse("596ec8a2-81a9-4136-8ae7-2d9718caa609");
         static readonly Guid Dimmer = Guid.Parse(AppRun.Dimmer);
+        static readonly Guid Garden = Guid.Parse("b3347301-2d56-47bb-a154-41f7a3f1c2ae");
 
         [Fact]
         public void TheSwitchesTabShowsEachDeviceTheBoxKnowsWithItsState()
@@ -47,6 +48,10 @@ namespace ZipaTenant.Tests
                 Console.SetOut(console);
             }
             Assert.DoesNotContain("set to", boxLines.ToString());
+
+            run.Box.Stop();
+            run.Do("toggle 1");
+            AppRun.Until(() => PhonePlatform.Alerts.Exists(alert => alert.StartsWith("Alert: ")));
         }
 
         [Fact]
@@ -56,8 +61,9 @@ namespace ZipaTenant.Tests
             run.Connected();
             run.Box.Values[Hallway] = "true";
             run.Box.Values[Dimmer] = "70";
+            run.Box.Values[Garden] = "true";
             run.Do("pull");
-            run.Shows("Hallway light  [on]", "Living room dimmer  [70]");
+            run.Shows("Hallway light  [on]", "Living room dimmer  [70]", "Refreshed LOCAL @");
         }
 
         [Fact]
