@@ -139,23 +139,18 @@ namespace ZipaTenant
                 xmlDoc = XDocument.Load(reader);
             }
 
-            IEnumerable<XElement> temp;
-
             // The old lists are emptied before parsing, so a partly bad file leaves only its good
             // entries in memory.
             GlobalVar.ZipatoSwitches.Clear();
             GlobalVar.ZipatoScenes.Clear();
 
-            temp = from xml2 in xmlDoc.Descendants("switch")
-                   select xml2;
-
-            foreach (XElement XMLswitch in temp)
+            foreach (XElement XMLswitch in xmlDoc.Descendants("switch"))
             {
                 try
                 {
                     zSwitches zSwitch = new zSwitches();
-                    zSwitch.Name = XMLswitch.Attribute("name").Value.ToString();
-                    zSwitch.Type = XMLswitch.Attribute("type").Value.ToString();
+                    zSwitch.Name = XMLswitch.Attribute("name").Value;
+                    zSwitch.Type = XMLswitch.Attribute("type").Value;
                     // A missing attribute or a malformed guid throws and lands in the catch, which
                     // skips only this element.
                     zSwitch.uuid = Guid.Parse(XMLswitch.Attribute("guid").Value);
@@ -172,15 +167,12 @@ namespace ZipaTenant
                 }
             }
 
-            temp = from xml2 in xmlDoc.Descendants("scene")
-                   select xml2;
-
-            foreach (XElement XMLscene in temp)
+            foreach (XElement XMLscene in xmlDoc.Descendants("scene"))
             {
                 try
                 {
                     zScenes zScene = new zScenes();
-                    zScene.Name = XMLscene.Attribute("name").Value.ToString();
+                    zScene.Name = XMLscene.Attribute("name").Value;
                     zScene.uuid = Guid.Parse(XMLscene.Attribute("guid").Value);
                     GlobalVar.ZipatoScenes.Add(zScene);
                 }
@@ -226,9 +218,8 @@ namespace ZipaTenant
 
             ExistenceCheckResult iExistResult = await rootFolder.CheckExistsAsync("ZipaTenant.zcfg");
 
-            // Compares the enum's name as text, so any result other than NotFound, including a
-            // folder, counts as present.
-            if (!iExistResult.ToString().Equals("NotFound"))
+            // Any result other than NotFound, including a folder, counts as present.
+            if (iExistResult != ExistenceCheckResult.NotFound)
             {
                 IFile file = await rootFolder.GetFileAsync("ZipaTenant.zcfg");
                 System.IO.Stream fileStrm = await file.OpenAsync(PCLStorage.FileAccess.Read);
@@ -236,30 +227,25 @@ namespace ZipaTenant
                 cfgXML = XDocument.Load(fileStrm);
                 fileStrm.Dispose();
 
-                IEnumerable<XElement> temp;
-
                 GlobalVar.ZipatoSwitches.Clear();
                 GlobalVar.ZipatoScenes.Clear();
-                
-                temp = from xml2 in cfgXML.Descendants("switch")
-                       select xml2;
 
                 // Same per-element rules as the import: a bad element is skipped and reported, the
                 // rest still load.
-                foreach (XElement zSwitch in temp)
+                foreach (XElement XMLswitch in cfgXML.Descendants("switch"))
                 {
                     try
                     {
                         zSwitches newSwitch = new zSwitches();
-                        newSwitch.Name = zSwitch.Attribute("name").Value.ToString();
-                        newSwitch.Type = zSwitch.Attribute("type").Value.ToString();
-                        newSwitch.uuid = Guid.Parse(zSwitch.Attribute("guid").Value);
+                        newSwitch.Name = XMLswitch.Attribute("name").Value;
+                        newSwitch.Type = XMLswitch.Attribute("type").Value;
+                        newSwitch.uuid = Guid.Parse(XMLswitch.Attribute("guid").Value);
                         newSwitch.Status = false;
                         GlobalVar.ZipatoSwitches.Add(newSwitch);
                     }
                     catch (Exception err)
                     {
-                        string strErrMessage = "Error processing switch " + zSwitch.Attribute("name").Value.ToString();
+                        string strErrMessage = "Error processing switch " + XMLswitch.Attribute("name").Value;
                         // Runs on a background task at startup, where MainPage may not yet be set.
                         await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Alert", strErrMessage, "OK");
                         continue;
@@ -267,21 +253,18 @@ namespace ZipaTenant
 
                 }
 
-                temp = from xml2 in cfgXML.Descendants("scene")
-                       select xml2;
-
-                foreach (XElement zScene in temp)
+                foreach (XElement XMLscene in cfgXML.Descendants("scene"))
                 {
                     try
                     {
                         zScenes newScene = new zScenes();
-                        newScene.Name = zScene.Attribute("name").Value.ToString();
-                        newScene.uuid = Guid.Parse(zScene.Attribute("guid").Value);
+                        newScene.Name = XMLscene.Attribute("name").Value;
+                        newScene.uuid = Guid.Parse(XMLscene.Attribute("guid").Value);
                         GlobalVar.ZipatoScenes.Add(newScene);
                     }
                     catch (Exception err)
                     {
-                        string strErrMessage = "Error processing scene " + zScene.Attribute("name").Value.ToString();
+                        string strErrMessage = "Error processing scene " + XMLscene.Attribute("name").Value;
                         await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Alert", strErrMessage, "OK");
                         continue;
                     }
