@@ -105,8 +105,7 @@ namespace ZipaTenant
                                 if (selSwitch.Type == "onoff" && Convert.ToBoolean(oValue.Value) != toggledSwitch.IsToggled)
                                 {
                                     selSwitch.Status = toggledSwitch.IsToggled;
-                                    Boolean isToggled = toggledSwitch.IsToggled;
-                                    await GlobalVar.globalZipatoClient.SetOnOffStateAsync(gEndpoint, isToggled);
+                                    await GlobalVar.globalZipatoClient.SetOnOffStateAsync(gEndpoint, toggledSwitch.IsToggled);
                                 }
                             }
                         }

@@ -59,7 +59,7 @@ namespace ZipaTenant
             Guid gEndpoint = item.uuid;
 
             // The scene runs in the background, and the alert below shows without waiting for it.
-            var task = Task.Run(async () =>
+            Task.Run(async () =>
             {
 
                 await GlobalVar.globalZipatoClient.RunScene(gEndpoint);
