@@ -20,12 +20,12 @@ namespace ZipaTenant.CustomControls
         /// <summary>
         /// Holds the slider value as a string, empty by default, with a one-way binding.
         /// </summary>
-        public static readonly BindableProperty sliderValueProperty =
+        public static readonly BindableProperty SliderValueProperty =
 BindableProperty.Create("SliderValue", typeof(string), typeof(ExtendedSlider), string.Empty, BindingMode.OneWay);
         public string SliderValue
         {
-            get { return (string)GetValue(sliderValueProperty); }
-            set { SetValue(sliderValueProperty, value); }
+            get { return (string)GetValue(SliderValueProperty); }
+            set { SetValue(SliderValueProperty, value); }
         }
 
 
